@@ -1,0 +1,43 @@
+using System;
+using GraveRobberOverHuntress;
+using RoR2;
+using UnityEngine;
+
+namespace Example
+{
+    public static class Program
+    {
+        public static void Main()
+        {
+            GameObject body = new GameObject("HuntressBody");
+            GameObject model = new GameObject("mdlHuntress");
+            body.AddComponent<ModelLocator>().modelTransform = model.transform;
+            model.AddComponent<ModelSkinController>().skins = new SkinDef[] { new SkinDef { name = "skinHuntressDefault", nameToken = "HUNTRESS_SKIN_DEFAULT_NAME" } };
+            for (int i = 0; i < 12; i++)
+            {
+                GameObject child = new GameObject("Renderer" + i);
+                child.AddComponent<Renderer>();
+                child.transform.SetParent(model.transform);
+            }
+
+            new GameObject("BepInEx_Manager").AddComponent<GraveRobberOverHuntressPlugin>();
+            BodyCatalog.SetBodyPrefabs(new GameObject[] { body });
+            BodyCatalog.availability.MakeAvailable();
+            Language language = new Language();
+            language.LoadStrings();
+
+            foreach (SkinDef skin in BodyCatalog.skins[(int)BodyCatalog.FindBodyIndex(body)])
+            {
+                Console.WriteLine(skin.name + " shown as \"" + language.GetLocalizedStringByToken(skin.nameToken) + "\"");
+                foreach (CharacterModel.RendererInfo rendererInfo in skin.rendererInfos ?? new CharacterModel.RendererInfo[0])
+                {
+                    Console.WriteLine("  material " + rendererInfo.defaultMaterial.name + " with shader " + rendererInfo.defaultMaterial.shader.name + " on " + rendererInfo.renderer.gameObject.name);
+                }
+                foreach (SkinDef.MeshReplacement meshReplacement in skin.meshReplacements ?? new SkinDef.MeshReplacement[0])
+                {
+                    Console.WriteLine("  mesh " + (meshReplacement.mesh ? meshReplacement.mesh.name : "none") + " on " + meshReplacement.renderer.gameObject.name);
+                }
+            }
+        }
+    }
+}
