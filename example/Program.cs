@@ -26,17 +26,16 @@ namespace Example
             Language language = new Language();
             language.LoadStrings();
 
-            foreach (SkinDef skin in BodyCatalog.skins[(int)BodyCatalog.FindBodyIndex(body)])
+            SkinDef[] skins = BodyCatalog.skins[(int)BodyCatalog.FindBodyIndex(body)];
+            foreach (SkinDef skin in skins)
             {
                 Console.WriteLine(skin.name + " shown as \"" + language.GetLocalizedStringByToken(skin.nameToken) + "\"");
-                foreach (CharacterModel.RendererInfo rendererInfo in skin.rendererInfos ?? new CharacterModel.RendererInfo[0])
-                {
-                    Console.WriteLine("  material " + rendererInfo.defaultMaterial.name + " with shader " + rendererInfo.defaultMaterial.shader.name + " on " + rendererInfo.renderer.gameObject.name);
-                }
-                foreach (SkinDef.MeshReplacement meshReplacement in skin.meshReplacements ?? new SkinDef.MeshReplacement[0])
-                {
-                    Console.WriteLine("  mesh " + (meshReplacement.mesh ? meshReplacement.mesh.name : "none") + " on " + meshReplacement.renderer.gameObject.name);
-                }
+            }
+            CharacterModel.RendererInfo rendererInfo = skins[1].rendererInfos[0];
+            Console.WriteLine("  material " + rendererInfo.defaultMaterial.name + " with shader " + rendererInfo.defaultMaterial.shader.name + " on " + rendererInfo.renderer.gameObject.name);
+            foreach (SkinDef.MeshReplacement meshReplacement in skins[1].meshReplacements)
+            {
+                Console.WriteLine("  mesh " + (meshReplacement.mesh ? meshReplacement.mesh.name : "none") + " on " + meshReplacement.renderer.gameObject.name);
             }
         }
     }

@@ -35,7 +35,6 @@ namespace RoR2
 
     public enum BodyIndex
     {
-        None = -1
     }
 
     public static class BodyCatalog
@@ -47,14 +46,7 @@ namespace RoR2
         public static void SetBodyPrefabs(GameObject[] newBodyPrefabs)
         {
             bodyPrefabs = newBodyPrefabs;
-            skins = newBodyPrefabs.Select(BodySkins).ToArray();
-        }
-
-        private static SkinDef[] BodySkins(GameObject bodyPrefab)
-        {
-            ModelLocator modelLocator = bodyPrefab.GetComponent<ModelLocator>();
-            ModelSkinController skinController = modelLocator ? modelLocator.modelTransform.gameObject.GetComponent<ModelSkinController>() : null;
-            return skinController ? skinController.skins : new SkinDef[0];
+            skins = newBodyPrefabs.Select(bodyPrefab => bodyPrefab.GetComponent<ModelLocator>()?.modelTransform.gameObject.GetComponent<ModelSkinController>()?.skins ?? new SkinDef[0]).ToArray();
         }
 
         public static GameObject FindBodyPrefab(string bodyName)

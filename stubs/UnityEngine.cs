@@ -170,18 +170,13 @@ namespace UnityEngine.AddressableAssets
                 asset = new T { name = key.ToString() };
                 assets[key] = asset;
             }
-            return new AsyncOperationHandle<T>(asset as T);
+            return new AsyncOperationHandle<T> { result = asset as T };
         }
     }
 
     public struct AsyncOperationHandle<T>
     {
-        private readonly T result;
-
-        public AsyncOperationHandle(T result)
-        {
-            this.result = result;
-        }
+        internal T result;
 
         public T WaitForCompletion()
         {
