@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using GraveRobberOverHuntress;
 using RoR2;
 using RoR2.ContentManagement;
@@ -34,8 +35,9 @@ namespace Tests
             return body;
         }
 
-        private static string Run(GameObject body)
+        private static string Run(GameObject body, params UnlockableDef[] unlockableDefs)
         {
+            ContentManager.unlockableDefs = unlockableDefs;
             StringWriter log = new StringWriter();
             Console.SetOut(log);
             BodyCatalog.availability = new ResourceAvailability();
@@ -87,6 +89,49 @@ namespace Tests
                 language.LoadStrings();
                 Assert.Equal("Audrey", language.GetLocalizedStringByToken("DRAVIVIA_SKIN_AUDREYMODDEFINITION_NAME"));
             }
+        }
+
+        [Theory]
+        [InlineData("OtherBody", true, true, "skin because \"HuntressBody\" doesn't exist")]
+        [InlineData("HuntressBody", false, true, "skin to \"HuntressBody\" because it doesn't have \"ModelLocator\" component")]
+        [InlineData("HuntressBody", true, false, "skin to \"HuntressBody\" because it doesn't have \"ModelSkinController\" component")]
+        public void MissingHostPartIsWarnedAndAddsNoSkin(string name, bool modelLocator, bool skinController, string warning)
+        {
+            string log = Run(Body(name, modelLocator, skinController));
+            Assert.Equal("[Warning:GraveRobberOverHuntress] Failed to add \"AudreyModDefinition\" " + warning + Environment.NewLine, log);
+            Assert.All(BodyCatalog.skins[0], skin => Assert.Same(defaultSkin, skin));
+        }
+
+        [Theory]
+        [InlineData(0, 12, "Base Skins")]
+        [InlineData(1, 10, "Renderer Infos")]
+        public void FailingFieldIsNamedAndItsErrorLogged(int skins, int rendererCount, string field)
+        {
+            GameObject body = Body(skins: skins, rendererCount: rendererCount);
+            SkinDef[] before = Skins(body);
+            string log = Run(body);
+            Assert.Contains("[Warning:GraveRobberOverHuntress] Field causing issue: " + field + Environment.NewLine + "[Error:GraveRobberOverHuntress] System.IndexOutOfRangeException", log);
+            Assert.Same(before, Skins(body));
+            Assert.Same(before, BodyCatalog.skins[0]);
+        }
+
+        [Fact]
+        public void UnlockableCachedAsAudreyLocksTheSkin()
+        {
+            UnlockableDef audrey = new UnlockableDef { cachedName = "Audrey" };
+            GameObject body = Body();
+            Run(body, new UnlockableDef { cachedName = "Other" }, audrey);
+            Assert.Same(audrey, Skins(body)[1].unlockableDef);
+            body = Body();
+            Run(body);
+            Assert.Null(Skins(body)[1].unlockableDef);
+        }
+
+        [Fact]
+        public void SkinDefAwakeRunsAgainAfterTheSkinIsBuilt()
+        {
+            Run(Body());
+            Assert.IsType<ArgumentNullException>(Assert.Throws<TargetInvocationException>(() => ScriptableObject.CreateInstance<SkinDef>()).InnerException);
         }
     }
 }
