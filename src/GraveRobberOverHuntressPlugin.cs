@@ -53,7 +53,7 @@ namespace GraveRobberOverHuntress
             }
             // Skins can only be attached once body prefabs are registered; CallWhenAvailable
             // defers the work until then, or runs it at once if the catalog is already ready.
-            BodyCatalog.availability.CallWhenAvailable(new Action(BodyCatalogInit));
+            BodyCatalog.availability.CallWhenAvailable(BodyCatalogInit);
             // Detours Language.LoadStrings so the skin's name token is set each time a language's
             // strings load.
             HookEndpointManager.Add(typeof(Language).GetMethod("LoadStrings"), new Action<Action<Language>, Language>(LanguageLoadStrings));
