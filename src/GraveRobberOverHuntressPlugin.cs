@@ -23,7 +23,7 @@ namespace GraveRobberOverHuntress
         public const string ModVer = "1.0.0";
         #endregion
 
-        #region Fields And Properites
+        #region Fields And Properties
         private static readonly List<Material> materialsWithRoRShader = new List<Material>();
         private static AssetBundle assetBundle;
         internal static GraveRobberOverHuntressPlugin Instance { get; private set; }
@@ -95,7 +95,7 @@ namespace GraveRobberOverHuntress
         }
         #endregion
 
-        #region Mod Specific Constants
+        #region Mod Specific Functions
         private static void Nothing(Action<SkinDef> orig, SkinDef self)
         {
 
